@@ -1,0 +1,51 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace EgMC
+{
+    /// <summary>
+    /// Calls WSAStartup and WSACleanup directly; the two calls must be balanced, once each per run.
+    /// </summary>
+    public class WinSock
+    {
+        /// <summary>
+        /// Pack = 4 and the fixed string sizes of 257 and 129 follow the native WSADATA layout, so
+        /// the structure can be filled in by the native call.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, Pack = 4, CharSet = CharSet.Ansi)]
+        private struct WSAData
+        {
+            public Int16 wVersion;
+            public Int16 wHighVersion;
+
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 257)]
+            public string szDescription;
+
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 129)]
+            public string szSystemStatus;
+
+            public UInt16 iMaxSockets;
+            public UInt16 iMaxUdpDg;
+            public Int32 lpVendorInfo;
+        }
+
+        [DllImport("wsock32.dll")]
+        private static extern int WSAStartup([In] Int16 wVersionRequested, out WSAData lpWSAData);
+
+        [DllImport("wsock32.dll")]
+        private static extern int WSACleanup();
+
+        public static void Startup()
+        {
+            WSAData wsaData = new WSAData();
+            // Requests Winsock version 2.2. The return value is ignored, so a startup failure only
+            // shows up later when a socket call fails.
+            WSAStartup(0x202, out wsaData);
+        }
+
+        public static void Cleanup()
+        {
+            WSACleanup();
+        }
+    }
+}
