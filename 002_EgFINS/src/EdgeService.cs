@@ -6,6 +6,7 @@ namespace EgFINS
     using System.Text.RegularExpressions;
     using System.Timers;
     using RTedge;
+    using WinSock = EgMC.WinSock;
 
     public class EdgeService
     {
