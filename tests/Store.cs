@@ -1,5 +1,11 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using System.Threading;
+using RTedge;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -11,21 +17,144 @@ namespace Tests
     /// </summary>
     static class Store
     {
-        public static readonly string Name = "eghg_test_" + System.Diagnostics.Process.GetCurrentProcess().Id;
+        public static readonly string Name = "eghg_test_" + Process.GetCurrentProcess().Id;
+        public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+        public static readonly string Stubs = Path.GetFullPath(Path.Combine(Bin, "../../../../stubs/bin"));
+        /// <summary>The name under which the runtime stand-in registers this process.</summary>
+        public static readonly string Service = new edge_FW().ServiceRealName;
 
         static Store()
         {
             Environment.SetEnvironmentVariable("EGHG_RTCD", Name);
-            string path = Path.Combine(Path.GetTempPath(), Name);
-            if (File.Exists(path))
+            File.Delete(Path.Combine(Path.GetTempPath(), Name));
+        }
+
+        public static edge_API Api()
+        {
+            return new edge_API();
+        }
+
+        public static object Read(string tag)
+        {
+            object value = null;
+            return Api().EgTagRead(tag, ref value) == 0 ? value : null;
+        }
+
+        /// <summary>Creates a tag when missing and writes it.</summary>
+        public static void Set(string tag, ushort type, object value)
+        {
+            edge_API api = Api();
+            api.EgTagCreateEx(tag, type, "", "");
+            Assert.Equal(0, api.EgTagWrite(tag, value));
+        }
+
+        public static bool Until(Func<bool> done, int ms = 8000)
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            while (!done())
             {
-                File.Delete(path);
+                if (sw.ElapsedMilliseconds > ms)
+                {
+                    return false;
+                }
+                Thread.Sleep(50);
+            }
+            return true;
+        }
+
+        /// <summary>Runs a program of the test folder under Mono (or a stand-in directly).</summary>
+        public static Process Start(string file, string args, bool mono = true)
+        {
+            ProcessStartInfo info = new ProcessStartInfo(mono ? "mono" : file, mono ? "\"" + file + "\" " + args : args);
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            info.RedirectStandardInput = true;
+            info.WorkingDirectory = Path.GetDirectoryName(file);
+            return Process.Start(info);
+        }
+
+        public static string Example(string args)
+        {
+            using (Process p = Start(Path.Combine(Bin, "RTedgeExample.exe"), args))
+            {
+                string output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return output.Trim();
             }
         }
 
-        public static RTedge.edge_API Api()
+        /// <summary>
+        /// Writes the scan list (with entries whose tags are not made) under this process's service name beside the test assembly,
+        /// where a service's edge_FW reads it, and creates its tags.
+        /// </summary>
+        public static void ScanList(string tags, string notCreated = "")
         {
-            return new RTedge.edge_API();
+            string path = Path.Combine(Bin, Service + ".xml");
+            File.WriteAllText(path, "<TagRefs>" + tags + "</TagRefs>");
+            Example("create \"" + path + "\"");
+            File.WriteAllText(path, "<TagRefs>" + tags + notCreated + "</TagRefs>");
+        }
+
+        /// <summary>
+        /// Stops what a service started in the test host (Cleanup would end the process under
+        /// Mono): its refresh timers, connections, live timer and messages.
+        /// </summary>
+        public static void Stop(object service)
+        {
+            BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+            foreach (dynamic plc in ((IDictionary)service.GetType().GetField("PLCs").GetValue(service)).Values)
+            {
+                plc.RefleshStop();
+                plc.Disconnect();
+            }
+            ((System.Timers.Timer)service.GetType().GetField("ServiceIndLiveTimer", all).GetValue(service)).Stop();
+            ((edge_API)service.GetType().GetField("EGAPI").GetValue(service)).EgFinalize();
+        }
+    }
+
+    /// <summary>The PLC stand-in, with the writes it prints.</summary>
+    sealed class Plc : IDisposable
+    {
+        readonly Process process;
+        public readonly List<string> Lines = new List<string>();
+
+        public Plc(string protocol, int port, string values)
+        {
+            process = Store.Start(Path.Combine(Store.Stubs, "plcsim"), protocol + " 127.0.0.1 " + port + " " + values, false);
+            process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (Lines) Lines.Add(e.Data); };
+            process.BeginOutputReadLine();
+            Assert.True(Store.Until(() => Has("PLC on")));
+        }
+
+        public bool Has(string text)
+        {
+            lock (Lines)
+            {
+                return Lines.Exists(l => l.Contains(text));
+            }
+        }
+
+        public int Count(string text)
+        {
+            lock (Lines)
+            {
+                return Lines.FindAll(l => l.Contains(text)).Count;
+            }
+        }
+
+        public void Send(string values)
+        {
+            process.StandardInput.WriteLine(values);
+            process.StandardInput.Flush();
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited)
+            {
+                process.Kill();
+            }
+            process.WaitForExit();
         }
     }
 }
