@@ -170,7 +170,7 @@ static int fins_frame(const uint8_t *q, int n, uint8_t *r, int conn)
         area_t *a = area_by(NULL, d[0], &bit);
         uint32_t addr = d[1] << 8 | d[2], b = d[3], cnt = d[4] << 8 | d[5];
         if (!a) end = 0x1101;
-        else if (cnt == 0 || cnt > 999 || (bit ? addr * 16 + b + cnt > WORDS * 16ul : addr + cnt > WORDS)) end = 0x1103;
+        else if (cnt == 0 || cnt > 999 || b > 15 || (bit ? addr * 16 + b + cnt > WORDS * 16ul : addr + cnt > WORDS)) end = 0x1103;
         else if (h[11] == 2 && dn < 6 + (int)cnt * (bit ? 1 : 2)) end = 0x1002;
         else for (i = 0; i < (int)cnt; i++) {
             if (h[11] == 1 && bit) r[30 + len++] = get_bit(a, addr * 16 + b + i);
@@ -184,7 +184,7 @@ static int fins_frame(const uint8_t *q, int n, uint8_t *r, int conn)
             area_t *a = area_by(NULL, d[i], &bit);
             uint32_t addr = d[i + 1] << 8 | d[i + 2];
             if (!a) end = 0x1101;
-            else if (bit ? addr * 16 + d[i + 3] >= WORDS * 16ul : addr >= WORDS) end = 0x1103;
+            else if (d[i + 3] > 15 || (bit ? addr * 16 + d[i + 3] >= WORDS * 16ul : addr >= WORDS)) end = 0x1103;
             else {
                 r[30 + len++] = d[i];
                 if (bit) r[30 + len++] = get_bit(a, addr * 16 + d[i + 3]);
