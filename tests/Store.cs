@@ -27,6 +27,7 @@ namespace Tests
         {
             Environment.SetEnvironmentVariable("EGHG_RTCD", Name);
             File.Delete(Path.Combine(Path.GetTempPath(), Name));
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => File.Delete(Path.Combine(Path.GetTempPath(), Name));
         }
 
         public static edge_API Api()
