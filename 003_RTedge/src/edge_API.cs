@@ -978,9 +978,8 @@ namespace RTedge
                     dwIndex = 0;
                     while (true)
                     {
-                        dwIndex++;
                         //指定されたデバイス情報セットに属する、指定デバイスへの参照を取得
-                        bRet = SetupDiEnumDeviceInfo(hDeviceInfoSet, (int)dwIndex, ref deviceInfoData);
+                        bRet = SetupDiEnumDeviceInfo(hDeviceInfoSet, (int)dwIndex++, ref deviceInfoData);
                         if (!bRet)
                         {
                             break;
