@@ -47,26 +47,13 @@ namespace EgMC
         public int TcpConnect()
         {
             Disconnect();
-            try
+            client = WinSock.Connect(Ip, Port, ConnectTimeout, ReceiveTimeout);
+            if (client == null)
             {
-                client = new TcpClient();
-                IAsyncResult ar = client.BeginConnect(Ip, Port, null, null);
-                if (!ar.AsyncWaitHandle.WaitOne(ConnectTimeout) || !client.Connected)
-                {
-                    Disconnect();
-                    return -1;
-                }
-                client.EndConnect(ar);
-                client.ReceiveTimeout = ReceiveTimeout;
-                client.SendTimeout = ReceiveTimeout;
-                stream = client.GetStream();
-                return 0;
-            }
-            catch
-            {
-                Disconnect();
                 return -1;
             }
+            stream = client.GetStream();
+            return 0;
         }
 
         public int Disconnect()
@@ -215,12 +202,12 @@ namespace EgMC
                 Buffer.BlockCopy(req, 0, msg, sub + 7, req.Length);
                 stream.Write(msg, 0, msg.Length);
 
-                byte[] head_ = ReadExactly(sub + 7);
+                byte[] head_ = WinSock.Receive(stream, sub + 7);
                 if (head_[0] != (byte)(msg[0] | 0x80) || (frame == 4 && BitConverter.ToUInt16(head_, 2) != no))
                 {
                     return -1;
                 }
-                byte[] body = ReadExactly(BitConverter.ToUInt16(head_, sub + 5));
+                byte[] body = WinSock.Receive(stream, BitConverter.ToUInt16(head_, sub + 5));
                 ushort endcode = BitConverter.ToUInt16(body, 0);
                 if (endcode != 0)
                 {
@@ -234,22 +221,6 @@ namespace EgMC
             {
                 return -1;
             }
-        }
-
-        private byte[] ReadExactly(int size)
-        {
-            byte[] buf = new byte[size];
-            int got = 0;
-            while (got < size)
-            {
-                int n = stream.Read(buf, got, size - got);
-                if (n <= 0)
-                {
-                    throw new SocketException();
-                }
-                got += n;
-            }
-            return buf;
         }
 
         private static void PutUInt16(byte[] buf, int offset, ushort value)

@@ -1,4 +1,5 @@
 using System;
+using System.Net.Sockets;
 using System.Runtime.InteropServices;
 
 namespace EgMC
@@ -46,6 +47,50 @@ namespace EgMC
         public static void Cleanup()
         {
             WSACleanup();
+        }
+
+        /// <summary>
+        /// Opens a TCP connection within the connect time-out, or gives null. Reads and writes on
+        /// it time out after the receive time-out.
+        /// </summary>
+        public static TcpClient Connect(string ip, int port, int connectTimeoutMs, int receiveTimeoutMs)
+        {
+            TcpClient client = new TcpClient();
+            try
+            {
+                IAsyncResult ar = client.BeginConnect(ip, port, null, null);
+                if (ar.AsyncWaitHandle.WaitOne(connectTimeoutMs) && client.Connected)
+                {
+                    client.EndConnect(ar);
+                    client.ReceiveTimeout = receiveTimeoutMs;
+                    client.SendTimeout = receiveTimeoutMs;
+                    return client;
+                }
+            }
+            catch (Exception)
+            {
+            }
+            client.Close();
+            return null;
+        }
+
+        /// <summary>
+        /// Reads exactly size bytes; a closed connection or a time-out throws.
+        /// </summary>
+        public static byte[] Receive(NetworkStream stream, int size)
+        {
+            byte[] buf = new byte[size];
+            int got = 0;
+            while (got < size)
+            {
+                int n = stream.Read(buf, got, size - got);
+                if (n <= 0)
+                {
+                    throw new SocketException();
+                }
+                got += n;
+            }
+            return buf;
         }
     }
 }

@@ -3,6 +3,7 @@ namespace EgFINS
     using System;
     using System.Net.Sockets;
     using System.Text.RegularExpressions;
+    using WinSock = EgMC.WinSock;
 
     /// <summary>
     /// FINS/TCP client. Addresses are area+word[.bit] with the areas D, CIO, W, H and A.
@@ -35,16 +36,11 @@ namespace EgFINS
             Disconnect();
             try
             {
-                client = new TcpClient();
-                IAsyncResult ar = client.BeginConnect(ip, port, null, null);
-                if (!ar.AsyncWaitHandle.WaitOne(TimeoutMs) || !client.Connected)
+                client = WinSock.Connect(ip, port, TimeoutMs, TimeoutMs);
+                if (client == null)
                 {
-                    Disconnect();
                     return -1;
                 }
-                client.EndConnect(ar);
-                client.ReceiveTimeout = TimeoutMs;
-                client.SendTimeout = TimeoutMs;
                 stream = client.GetStream();
 
                 byte[] reply = Exchange(0, new byte[] { 0, 0, 0, SA1 });
@@ -281,28 +277,12 @@ namespace EgFINS
             Buffer.BlockCopy(body, 0, msg, 16, body.Length);
             stream.Write(msg, 0, msg.Length);
 
-            byte[] head = ReadExactly(8);
+            byte[] head = WinSock.Receive(stream, 8);
             if (head[0] != 'F' || head[1] != 'I' || head[2] != 'N' || head[3] != 'S')
             {
                 throw new SocketException();
             }
-            return ReadExactly(BigEndian(head, 4));
-        }
-
-        private byte[] ReadExactly(int size)
-        {
-            byte[] buf = new byte[size];
-            int got = 0;
-            while (got < size)
-            {
-                int n = stream.Read(buf, got, size - got);
-                if (n <= 0)
-                {
-                    throw new SocketException();
-                }
-                got += n;
-            }
-            return buf;
+            return WinSock.Receive(stream, BigEndian(head, 4));
         }
 
         private static int BigEndian(byte[] buf, int offset)
