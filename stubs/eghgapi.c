@@ -270,7 +270,6 @@ static int mb_get(int slot, char *sender, uint32_t namesize, int *no, void *data
         }
         leave(0);
         clock_gettime(CLOCK_MONOTONIC, &t);
-        if (g_stop && g_running && pthread_equal(pthread_self(), g_thread)) return EG_NO_UPDATE;
         if ((t.tv_sec - t0.tv_sec) * 1000 + (t.tv_nsec - t0.tv_nsec) / 1000000 >= (long)timeout) return EG_NO_UPDATE;
         usleep(5000);
     }
