@@ -195,13 +195,7 @@ namespace Tests
         [Fact]
         public void StopMessageEndsEgFINS()
         {
-            using (Process egfins = Store.Start(Path.Combine(Store.Bin, "EgFINS.exe"), ""))
-            {
-                egfins.BeginOutputReadLine();
-                Assert.True(Store.Until(() => Store.Read("SERVICE.EgFINS.Live") != null && (uint)Store.Read("SERVICE.EgFINS.Live") > 0, 15000));
-                Assert.Equal(0, Store.Api().EgMailboxSendSC("EgFINS", "Tester", 101));
-                Assert.True(egfins.WaitForExit(10000));
-            }
+            Store.StopEndsTheProgram("EgFINS");
         }
 
         [Fact]

@@ -222,13 +222,7 @@ namespace Tests
         [Fact]
         public void StopMessageEndsEgMC()
         {
-            using (Process egmc = Store.Start(Path.Combine(Store.Bin, "EgMC.exe"), ""))
-            {
-                egmc.BeginOutputReadLine();
-                Assert.True(Store.Until(() => Store.Read("SERVICE.EgMC.Live") != null && (uint)Store.Read("SERVICE.EgMC.Live") > 0, 15000));
-                Assert.Equal(0, Store.Api().EgMailboxSendSC("EgMC", "Tester", 101));
-                Assert.True(egmc.WaitForExit(10000));
-            }
+            Store.StopEndsTheProgram("EgMC");
         }
 
         [Fact]

@@ -97,6 +97,22 @@ namespace Tests
         }
 
         /// <summary>
+        /// Starts a program of the test folder, waits for its live counter and sends it 101,
+        /// which must end the process.
+        /// </summary>
+        public static void StopEndsTheProgram(string name)
+        {
+            using (Process program = Start(Path.Combine(Bin, name + ".exe"), ""))
+            {
+                string live = "SERVICE." + name + ".Live";
+                program.BeginOutputReadLine();
+                Assert.True(Until(() => Read(live) != null && (uint)Read(live) > 0, 15000));
+                Assert.Equal(0, Api().EgMailboxSendSC(name, "Tester", 101));
+                Assert.True(program.WaitForExit(10000));
+            }
+        }
+
+        /// <summary>
         /// Stops what a service started in the test host (Cleanup would end the process under
         /// Mono): its refresh timers, connections, live timer and messages.
         /// </summary>
