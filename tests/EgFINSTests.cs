@@ -97,7 +97,7 @@ namespace Tests
             int p = ++port;
             using (Plc plc = new Plc("fins", p, ""))
             {
-                EdgeService service = Start(p, Out("FNo.W1.05", "W1.05", 1) + Out("FNo.D20", "D20", 4) + Out("FNo.D22", "D22", 7) + Out("FNo.D30", "D30", 11));
+                EdgeService service = Start(p, Out("FNo.W1.05", "W1.05", 1) + Out("FNo.D20", "D20", 4) + Out("FNo.D22", "D22", 7) + Out("FNo.D30", "D30", 11) + Out("FNo.D40", "D40", 10));
                 try
                 {
                     Assert.True(Store.Until(() => plc.Has("write D30 (4 words)") && plc.Has("write W1.05 (1 bits)")));
@@ -105,8 +105,11 @@ namespace Tests
                     Store.Set("FNo.D22", 7, 0x12345678u);
                     Store.Set("FNo.D30", 11, -1.25);
                     Store.Set("FNo.W1.05", 1, true);
+                    Store.Set("FNo.D40", 10, 0.5f);
                     Assert.True(Store.Until(() => plc.Has("write D20 (1 words): 0xFFFE") && plc.Has("write D22 (2 words): 0x5678 0x1234")
                         && plc.Has("write D30 (4 words): 0x0000 0x0000 0x0000 0xBFF4") && plc.Has("write W1.05 (1 bits): 1")));
+                    // A change of less than one is a change too.
+                    Assert.True(Store.Until(() => plc.Has("write D40 (2 words): 0x0000 0x3F00")));
                     System.Threading.Thread.Sleep(500);
                     Assert.Equal(2, plc.Count("write D20"));
                 }

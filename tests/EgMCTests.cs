@@ -102,7 +102,7 @@ namespace Tests
             int p = ++port;
             using (Plc plc = new Plc("mc", p, ""))
             {
-                EdgeService service = Start(p, Out("MCo.M3", 3, "M", 1) + Out("MCo.D20", 20, "D", 4) + Out("MCo.D22", 22, "D", 7) + Out("MCo.D30", 30, "D", 11));
+                EdgeService service = Start(p, Out("MCo.M3", 3, "M", 1) + Out("MCo.D20", 20, "D", 4) + Out("MCo.D22", 22, "D", 7) + Out("MCo.D30", 30, "D", 11) + Out("MCo.D40", 40, "D", 10));
                 try
                 {
                     // Every output goes once after connecting.
@@ -111,8 +111,12 @@ namespace Tests
                     Store.Set("MCo.D22", 7, 0x12345678u);
                     Store.Set("MCo.D30", 11, -1.25);
                     Store.Set("MCo.M3", 1, true);
+                    Store.Set("MCo.D40", 10, 2.5f);
                     Assert.True(Store.Until(() => plc.Has("write D20 (1 words): 0xFFFE") && plc.Has("write D22 (2 words): 0x5678 0x1234")
-                        && plc.Has("write D30 (4 words): 0x0000 0x0000 0x0000 0xBFF4") && plc.Has("write M3 (1 bits): 1")));
+                        && plc.Has("write D30 (4 words): 0x0000 0x0000 0x0000 0xBFF4") && plc.Has("write M3 (1 bits): 1") && plc.Has("write D40 (2 words): 0x0000 0x4020")));
+                    // A change of less than one is a change too.
+                    Store.Set("MCo.D40", 10, 2.25f);
+                    Assert.True(Store.Until(() => plc.Has("write D40 (2 words): 0x0000 0x4010")));
                     System.Threading.Thread.Sleep(500);
                     Assert.Equal(2, plc.Count("write D20"));
                 }

@@ -374,12 +374,7 @@ namespace EgMC
                     }
                     else
                     {
-                        // Values are compared as Int64, so a change only in the fractional part of
-                        // a Float or Double does not count as a change and is not sent.
-                        Int64 lastvalue = Convert.ToInt64(_val);
-                        Int64 thisvalue = Convert.ToInt64(p.value);
-
-                        if (lastvalue != thisvalue)
+                        if (!_val.Equals(p.value))
                         {
                             // The cached value is updated before the write. If the write then
                             // fails, it is not retried until the value changes again.

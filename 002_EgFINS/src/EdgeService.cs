@@ -385,11 +385,7 @@ namespace EgFINS
                         targetplc.tagOrderOutput.Add(tp);
                         continue;
                     }
-                    // Values are compared as Int64. For float and double, Convert rounds to the
-                    // nearest whole number, so a change smaller than about 0.5 is not written.
-                    long cur = Convert.ToInt64(curVal);
-                    long past = Convert.ToInt64(tp.value);
-                    if (cur != past)
+                    if (!curVal.Equals(tp.value))
                     {
                         // tp.value is updated before the write. If the write fails, the same value
                         // is not retried until it changes again or ForceOutput runs.
