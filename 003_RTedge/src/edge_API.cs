@@ -523,9 +523,9 @@ namespace RTedge
         /// </summary>
         private Dictionary<string, System.Diagnostics.PerformanceCounter> PCounterDic = new Dictionary<string, System.Diagnostics.PerformanceCounter>();
 
-        //Lockオブジェクト
-        private object SCDicLock = new object();
-        private object DicLock = new object();
+        //Lockオブジェクト (キャッシュと同じくプロセスで1つ)
+        private static object SCDicLock = new object();
+        private static object DicLock = new object();
         private object SendLock = new object();
 
         //システム設定
@@ -1102,8 +1102,8 @@ namespace RTedge
                     {
                         inModel = false;
                         // A disk with no "No" line is stored under the previous disk's number, or
-                        // 0 for the first. A repeated number throws, and the empty catch then
-                        // stops parsing with the earlier disks kept.
+                        // 0 for the first. A repeated number throws, and EgMDiagExecute_DiskInfo
+                        // then returns -1.
                         diskExecInfo.diskInfos.Add(diskNo, diskInfoTmp);
                         continue;
                     }
@@ -1235,6 +1235,8 @@ namespace RTedge
             }
             catch (Exception)
             {
+                // A missing file or a line that can't be parsed fails EgMDiagExecute_DiskInfo.
+                throw;
             }
         }
 
@@ -1430,9 +1432,8 @@ namespace RTedge
 
                 //バラす(カテゴリと、インスタンス名)
                 String categoryName = (startIndex > -1) ? categoryObjString.Substring(0, startIndex) : categoryObjString;
-                // With no "(instance)" part, the instance becomes "_". The string overloads keep
-                // an empty instance instead.
-                String instanceName = (startIndex > -1 && endIndex > startIndex) ? categoryObjString.Substring((startIndex + 1), (endIndex - startIndex) - 1) : "_";
+                // With no "(instance)" part, the instance is empty, as in the string overloads.
+                String instanceName = (startIndex > -1 && endIndex > startIndex) ? categoryObjString.Substring((startIndex + 1), (endIndex - startIndex) - 1) : "";
 
                 System.Diagnostics.PerformanceCounter pPCounter = new System.Diagnostics.PerformanceCounter();
 
@@ -1499,6 +1500,10 @@ namespace RTedge
 
         public void EgMDiagExecute_PfmCntClear()
         {
+            foreach (System.Diagnostics.PerformanceCounter pPCounter in PCounterDic.Values)
+            {
+                pPCounter.Dispose();
+            }
             PCounterDic.Clear();
         }
 
@@ -1521,19 +1526,21 @@ namespace RTedge
                 strOption = "-d=" + QuoteArgument(outputDirPath);               //出力先
                 strOption2 = "-s=" + QuoteArgument(listPath);               //リストファイル
 
-                Process process = new Process();
-                process.StartInfo.FileName = "MtnGather.exe";
-                process.StartInfo.Arguments = strOption + " " + strOption2;
-                // The process is started and not waited for. A return of 0 means only that it
-                // launched.
-                bool isSuccess = process.Start();
-                if (!isSuccess)
+                using (Process process = new Process())
                 {
-                    return (int)EGDEFINE.EDGE_FAILED_TO_START_PROCESS;
-                }
-                else
-                {
-                    return 0;
+                    process.StartInfo.FileName = "MtnGather.exe";
+                    process.StartInfo.Arguments = strOption + " " + strOption2;
+                    // The process is started and not waited for. A return of 0 means only that it
+                    // launched.
+                    bool isSuccess = process.Start();
+                    if (!isSuccess)
+                    {
+                        return (int)EGDEFINE.EDGE_FAILED_TO_START_PROCESS;
+                    }
+                    else
+                    {
+                        return 0;
+                    }
                 }
             }
             catch (Exception)
@@ -3003,43 +3010,43 @@ namespace RTedge
             int ret = -1;
             //キャッシュテーブルに該当キャッシュがあれば、キャッシュから返す
 
-            try
+            lock (SCDicLock)
             {
-                // Service-to-mailbox names are cached for the life of the process and are never
-                // invalidated. A service whose mailbox changes keeps the old name.
-                if (DIC_SC_NAME_2_MBOX.ContainsKey(ServiceName))
+                try
                 {
-                    //キャッシュテーブルにあるものは取りに行かない
-                    MboxName = DIC_SC_NAME_2_MBOX[ServiceName];
-                    return 0;
-                }
-                else
-                {
-                    //情報がキャッシュにない場合
-                    //指定サービス名称の管理オブジェクトを取ってくる
-                    object value = new object() ;
-                    ret = this.EgServiceGetProperty(ServiceName, "MailboxName", ref value);
-
-                    if (ret == 0)
+                    // Service-to-mailbox names are cached for the life of the process and are never
+                    // invalidated. A service whose mailbox changes keeps the old name.
+                    if (DIC_SC_NAME_2_MBOX.ContainsKey(ServiceName))
                     {
-                        string sTest = (string)value;
-                        MboxName = sTest;
-
-                        //取得した値をCacheとしてDictionaryに格納
-                        lock (SCDicLock)
-                        {
-                            // Add throws if another thread cached the same service name between
-                            // the check and the lock; the catch then returns ret, which is 0 at
-                            // that point.
-                            DIC_SC_NAME_2_MBOX.Add(ServiceName, sTest);
-                        }
+                        //キャッシュテーブルにあるものは取りに行かない
+                        MboxName = DIC_SC_NAME_2_MBOX[ServiceName];
+                        return 0;
                     }
+                    else
+                    {
+                        //情報がキャッシュにない場合
+                        //指定サービス名称の管理オブジェクトを取ってくる
+                        object value = new object() ;
+                        ret = this.EgServiceGetProperty(ServiceName, "MailboxName", ref value);
+
+                        if (ret == 0)
+                        {
+                            string sTest = (string)value;
+                            MboxName = sTest;
+
+                            //取得した値をCacheとしてDictionaryに格納
+                            lock (SCDicLock)
+                            {
+                                DIC_SC_NAME_2_MBOX.Add(ServiceName, sTest);
+                            }
+                        }
+                        return ret;
+                    }
+                }
+                catch
+                {
                     return ret;
                 }
-            }
-            catch
-            {
-                return ret;
             }
         }
 
@@ -3058,48 +3065,51 @@ namespace RTedge
         {
             int ret = -1;
 
-            try
+            lock (DicLock)
             {
-                // The cache key adds the mode to the name: for example, "MB1" in write mode
-                // becomes "MB1_W". The same mailbox can therefore have separate R, W and RW
-                // entries.
-                string stKey = _GetCacheTBLRegName(Name, uinAccessMode);
-
-                // キャッシュテーブルのチェック
-                if (FIFO_DIC_DATA.ContainsKey(stKey) && FIFO_DIC_DATA[stKey].IsActive == true)
+                try
                 {
-                    //キャッシュテーブルにFIFO情報がある場合			
-                    if (EGHG_FIFO_OPENMODE_RW == FIFO_DIC_DATA[stKey].AccessMode || uinAccessMode == FIFO_DIC_DATA[stKey].AccessMode)
+                    // The cache key adds the mode to the name: for example, "MB1" in write mode
+                    // becomes "MB1_W". The same mailbox can therefore have separate R, W and RW
+                    // entries.
+                    string stKey = _GetCacheTBLRegName(Name, uinAccessMode);
+
+                    // キャッシュテーブルのチェック
+                    if (FIFO_DIC_DATA.ContainsKey(stKey) && FIFO_DIC_DATA[stKey].IsActive == true)
                     {
-                        g_tRtcdHdInfo = FIFO_DIC_DATA[stKey].HandleInfo;
-                        ret = 0;
+                        //キャッシュテーブルにFIFO情報がある場合			
+                        if (EGHG_FIFO_OPENMODE_RW == FIFO_DIC_DATA[stKey].AccessMode || uinAccessMode == FIFO_DIC_DATA[stKey].AccessMode)
+                        {
+                            g_tRtcdHdInfo = FIFO_DIC_DATA[stKey].HandleInfo;
+                            ret = 0;
+                        }
+                        else
+                        {
+                            //アクセスモードが異なる場合は開き直す
+                            _EgMailboxClose(stKey);
+                            ret = _EgMailboxOpen(Name, uinAccessMode);
+                            if (0 == ret)
+                            {
+                                g_tRtcdHdInfo = FIFO_DIC_DATA[stKey].HandleInfo;
+                            }
+                        }
                     }
                     else
-                    {
-                        //アクセスモードが異なる場合は開き直す
-                        _EgMailboxClose(stKey);
+                    {        //キャッシュテーブルにFIFO情報がない場合
+                        //EGFIFOOpen
                         ret = _EgMailboxOpen(Name, uinAccessMode);
+
                         if (0 == ret)
                         {
                             g_tRtcdHdInfo = FIFO_DIC_DATA[stKey].HandleInfo;
                         }
                     }
+                    return ret;
                 }
-                else
-                {        //キャッシュテーブルにFIFO情報がない場合
-                    //EGFIFOOpen
-                    ret = _EgMailboxOpen(Name, uinAccessMode);
-
-                    if (0 == ret)
-                    {
-                        g_tRtcdHdInfo = FIFO_DIC_DATA[stKey].HandleInfo;
-                    }
+                catch
+                {
+                    return ret; //例外発生
                 }
-                return ret;
-            }
-            catch
-            {
-                return ret; //例外発生
             }
         }
         /// <summary>
@@ -3114,37 +3124,40 @@ namespace RTedge
         private int _ReGetRTCDHANDLE(string Name, UInt32 uinAccessMode, ref RTCDHANDLEANDINFO g_tRtcdHdInfo)
         {
             int ret = -1;
-            try
+            lock (DicLock)
             {
-                string stKey = _GetCacheTBLRegName(Name, uinAccessMode);
-
-                // キャッシュテーブルのチェック
-                if (FIFO_DIC_DATA.ContainsKey(stKey))
+                try
                 {
-                    //キャッシュにある場合は開き直す
-                    _EgMailboxClose(stKey);
-                    ret = _EgMailboxOpen(Name, uinAccessMode);
-                    
-                    if (0 == ret)
-                    {
-                        g_tRtcdHdInfo = FIFO_DIC_DATA[stKey].HandleInfo;
-                    }
-                }
-                else
-                {        //キャッシュテーブルにFIFO情報がない場合
-                    //EGFIFOOpen
-                    ret = _EgMailboxOpen(Name, uinAccessMode);
+                    string stKey = _GetCacheTBLRegName(Name, uinAccessMode);
 
-                    if (0 == ret)
+                    // キャッシュテーブルのチェック
+                    if (FIFO_DIC_DATA.ContainsKey(stKey))
                     {
-                        g_tRtcdHdInfo = FIFO_DIC_DATA[stKey].HandleInfo;
+                        //キャッシュにある場合は開き直す
+                        _EgMailboxClose(stKey);
+                        ret = _EgMailboxOpen(Name, uinAccessMode);
+                    
+                        if (0 == ret)
+                        {
+                            g_tRtcdHdInfo = FIFO_DIC_DATA[stKey].HandleInfo;
+                        }
                     }
+                    else
+                    {        //キャッシュテーブルにFIFO情報がない場合
+                        //EGFIFOOpen
+                        ret = _EgMailboxOpen(Name, uinAccessMode);
+
+                        if (0 == ret)
+                        {
+                            g_tRtcdHdInfo = FIFO_DIC_DATA[stKey].HandleInfo;
+                        }
+                    }
+                    return ret;
                 }
-                return ret;
-            }
-            catch
-            {
-                return ret; //例外発生
+                catch
+                {
+                    return ret; //例外発生
+                }
             }
         }
 
@@ -3338,13 +3351,16 @@ namespace RTedge
                 }
                 Marshal.StructureToPtr(stMemInfo, pIntPtr, false);
 
-                for (int i = 0; i < 3; ++i)
+                lock (DicLock)
                 {
-                    // Before the native delete, every active cached handle for this mailbox is
-                    // closed, under each of the three mode suffixes used as cache keys.
-                    if (FIFO_DIC_DATA.ContainsKey(strTmpMBXName[i]) && FIFO_DIC_DATA[strTmpMBXName[i]].IsActive == true)
+                    for (int i = 0; i < 3; ++i)
                     {
-                        _EgMailboxClose(strTmpMBXName[i]);
+                        // Before the native delete, every active cached handle for this mailbox is
+                        // closed, under each of the three mode suffixes used as cache keys.
+                        if (FIFO_DIC_DATA.ContainsKey(strTmpMBXName[i]) && FIFO_DIC_DATA[strTmpMBXName[i]].IsActive == true)
+                        {
+                            _EgMailboxClose(strTmpMBXName[i]);
+                        }
                     }
                 }
 
@@ -3421,8 +3437,8 @@ namespace RTedge
                             }
                             else
                             {
-                                // Only the insert of a new key takes DicLock. Lookups and in-place
-                                // updates of existing entries run without it.
+                                // The callers hold DicLock already; it is taken again (re-entrantly)
+                                // around the insert.
                                 lock (DicLock)
                                 {
                                     HIGHRTCDHANDLE fifoinstance = new HIGHRTCDHANDLE(MailBoxName, true, uinAccessMode, stHandleInfo);
@@ -3558,11 +3574,14 @@ namespace RTedge
                 // Every cached entry is passed to close, including ones already marked inactive,
                 // whose handle info has been cleared. The dictionary itself is not emptied or
                 // updated. The method returns 0 unless an exception occurs.
-                foreach (KeyValuePair<string, HIGHRTCDHANDLE> fifo in FIFO_DIC_DATA)
+                lock (DicLock)
                 {
-                    if (null != fifo.Value)
+                    foreach (KeyValuePair<string, HIGHRTCDHANDLE> fifo in FIFO_DIC_DATA)
                     {
-                        ret = this._EgMailboxClose(fifo.Value.HandleInfo.stHandle); //クローズ実施
+                        if (null != fifo.Value)
+                        {
+                            ret = this._EgMailboxClose(fifo.Value.HandleInfo.stHandle); //クローズ実施
+                        }
                     }
                 }
                 return 0;
@@ -3736,7 +3755,7 @@ namespace RTedge
                         // One string is packed into RGMSPRAMTSTRING1, two into RGMSPRAMTSTRING2,
                         // and three or four into RGMSPRAMTSTRING4, each with its own length limit.
                         // Too long returns -2, and five or more strings send nothing and return
-                        // the handle result.
+                        // EDGE_WRAP_PARAM_INVALID.
                         if (args[0].Length > EGDEFINE.RGMS_PRAMSTRING1L)
                         {
                             return -2;//バッファ容量オーバ
@@ -3819,6 +3838,10 @@ namespace RTedge
                             ret = this.__EgMailboxSend(g_tRtcdHdInfo, ReceiverName, SenderName, MessageNo, packetByteArray, true);
                         }
                     }
+                    else
+                    {
+                        return (int)EGDEFINE.EDGE_WRAP_PARAM_INVALID;
+                    }
                 }
                 return ret;
             }
@@ -3854,18 +3877,24 @@ namespace RTedge
                 StringBuilder sSenderNameW = new StringBuilder(12);
                 ret = _C_EgMailboxReceive(pIntPtr, sSenderNameW, 12, ref MessageNo, pIntPtrParam, (uint)paramSize, uitimeout);
                 // On failure with retry allowed, EDGE_RTCD_NO_UPDATE is not treated as a broken
-                // handle, so an empty mailbox does not cause a reopen. In that branch SenderName
-                // and Params are left as they were, and the first receive's code is returned.
+                // handle, so an empty mailbox does not cause a reopen. Otherwise the read handle is
+                // fetched again and the receive repeated once; its SenderName and Params are kept
+                // and 0 returned when it succeeds, else the first receive's code is returned.
                 if (ret != 0 & bRetryF == true)
                 {
                     if (ret != (uint)EGDEFINE.EDGE_RTCD_NO_UPDATE)
                     {
                         RTCDHANDLEANDINFO g_tRtcdHdInfoNew = new RTCDHANDLEANDINFO();
                         //ハンドルを取り直して1回だけ再受信する
-                        int retTest = _ReGetRTCDHANDLE(ReceiverName, EGHG_FIFO_OPENMODE_W, ref g_tRtcdHdInfoNew);
+                        int retTest = _ReGetRTCDHANDLE(ReceiverName, EGHG_FIFO_OPENMODE_R, ref g_tRtcdHdInfoNew);
                         if (0 == retTest)
                         {
                             retTest = __EgMailboxReceive(g_tRtcdHdInfoNew, ReceiverName, ref SenderName, ref MessageNo, ref Params, uitimeout, false);
+                        }
+
+                        if (0 == retTest)
+                        {
+                            ret = 0;
                         }
                     }
                 }
