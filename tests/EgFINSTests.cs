@@ -112,6 +112,17 @@ namespace Tests
                     Assert.True(Store.Until(() => plc.Has("write D40 (2 words): 0x0000 0x3F00")));
                     System.Threading.Thread.Sleep(500);
                     Assert.Equal(2, plc.Count("write D20"));
+                    // A write that fails (here: no connection) is sent again on the next cycle.
+                    PLC target = service.PLCs["127.0.0.1"];
+                    target.RefleshStop();
+                    System.Threading.Thread.Sleep(300);
+                    target.fins.Disconnect();
+                    Store.Set("FNo.D20", 4, (short)5);
+                    Assert.Equal(0, service.PlcOutput(target));
+                    Assert.Equal((ushort)0xFFFF, Store.Read(Svc + ".PLC#0.LastError"));
+                    Assert.Equal(0, target.fins.TcpConnect("127.0.0.1", (ushort)p, 0, 0, 0, 0, 1, 0));
+                    service.PlcOutput(target);
+                    Assert.True(Store.Until(() => plc.Has("write D20 (1 words): 0x0005")));
                 }
                 finally
                 {
@@ -131,6 +142,7 @@ namespace Tests
                 object live = Store.Read(Svc + ".Live");
                 Assert.True(Store.Until(() => (uint)Store.Read(Svc + ".Live") >= (uint)live + 2));
                 Assert.Equal(false, Store.Read(Svc + ".Error"));
+                Assert.Equal((byte)2, Store.Read(Svc + ".Status"));
             }
             try
             {
@@ -187,6 +199,24 @@ namespace Tests
                     Assert.Equal(0, service.MsgHandler("Tester", 104, new byte[0]));
                     Assert.Equal(true, Store.Read(Svc + ".Run"));
                     Assert.Equal(-1, service.MsgHandler("Tester", 999, new byte[0]));
+                }
+                finally
+                {
+                    Store.Stop(service);
+                }
+            }
+        }
+
+        [Fact]
+        public void RefreshStopHoldsWhileACycleRuns()
+        {
+            int p = ++port;
+            using (Plc plc = new Plc("fins", p, "D0=1"))
+            {
+                EdgeService service = Start(p, Tag("FNh.D0", "D0", 5));
+                try
+                {
+                    Store.RefreshStopHolds(plc, "FNh.D0", service.PLCs["127.0.0.1"]);
                 }
                 finally
                 {

@@ -119,6 +119,17 @@ namespace Tests
                     Assert.True(Store.Until(() => plc.Has("write D40 (2 words): 0x0000 0x4010")));
                     System.Threading.Thread.Sleep(500);
                     Assert.Equal(2, plc.Count("write D20"));
+                    // A write that fails (here: no connection) is sent again on the next cycle.
+                    PLC target = service.PLCs["127.0.0.1"];
+                    target.RefleshStop();
+                    System.Threading.Thread.Sleep(300);
+                    target.MC.Disconnect();
+                    Store.Set("MCo.D20", 4, (short)5);
+                    Assert.Equal(0, service.PlcOutput(target));
+                    Assert.Equal((ushort)0xFFFF, Store.Read(Svc + ".PLC#0.LastError"));
+                    Assert.Equal(0, target.MC.TcpConnect());
+                    service.PlcOutput(target);
+                    Assert.True(Store.Until(() => plc.Has("write D20 (1 words): 0x0005")));
                 }
                 finally
                 {
@@ -215,6 +226,24 @@ namespace Tests
                     Assert.True(Store.Until(() => Equals((ushort)2, Store.Read("MCm.D0"))));
                     Assert.Equal(true, Store.Read(Svc + ".Run"));
                     Assert.Equal(-1, service.MsgHandler("Tester", 999, new byte[0]));
+                }
+                finally
+                {
+                    Store.Stop(service);
+                }
+            }
+        }
+
+        [Fact]
+        public void RefreshStopHoldsWhileACycleRuns()
+        {
+            int p = ++port;
+            using (Plc plc = new Plc("mc", p, "D0=1"))
+            {
+                EdgeService service = Start(p, Tag("MCh.D0", 0, "D", 5));
+                try
+                {
+                    Store.RefreshStopHolds(plc, "MCh.D0", service.PLCs["127.0.0.1"]);
                 }
                 finally
                 {

@@ -113,6 +113,26 @@ namespace Tests
         }
 
         /// <summary>
+        /// With the PLC's D0 at 1 in the tag, a refresh cycle waits for the PLC's answer while the
+        /// refresh of the PLC object is stopped (as Cleanup does): no cycle may run after that, until
+        /// RefleshStart.
+        /// </summary>
+        public static void RefreshStopHolds(Plc plc, string tag, dynamic target)
+        {
+            Assert.True(Until(() => Equals((ushort)1, Read(tag))));
+            plc.Signal("STOP");
+            Thread.Sleep(500);
+            target.RefleshStop();
+            plc.Signal("CONT");
+            Thread.Sleep(300);
+            plc.Send("D0=2");
+            Thread.Sleep(1000);
+            Assert.Equal((ushort)1, Read(tag));
+            target.RefleshStart();
+            Assert.True(Until(() => Equals((ushort)2, Read(tag))));
+        }
+
+        /// <summary>
         /// Stops what a service started in the test host (Cleanup would end the process under
         /// Mono): its refresh timers, connections, live timer and messages.
         /// </summary>
@@ -156,6 +176,15 @@ namespace Tests
             lock (Lines)
             {
                 return Lines.FindAll(l => l.Contains(text)).Count;
+            }
+        }
+
+        /// <summary>Holds (STOP) or lets go of (CONT) the stand-in: a PLC that stops answering for a while.</summary>
+        public void Signal(string signal)
+        {
+            using (Process kill = Process.Start("kill", "-" + signal + " " + process.Id))
+            {
+                kill.WaitForExit();
             }
         }
 

@@ -24,6 +24,7 @@ namespace EgMC
         public string ServiceRealName = "EgMC";
 
         System.Timers.Timer ServiceIndLiveTimer;
+        bool ServiceIndLiveStopped;
 
         /// <summary>
         /// Keyed by the IP parsed from each tag address. Each controller's PLC#n settings are
@@ -119,8 +120,8 @@ namespace EgMC
                         // リストに追加
                         PLCs.Add(ip, p);
 
-                        // PLCs.Count - 1 is the newest controller's number, but in the later log
-                        // lines it is not always the controller that owns this tag.
+                        // PLCs.Count - 1 is the newest controller's number; the linkage log lines
+                        // below name the controller of the tag by that same number.
                         edge_FW._PrintSysLog(this.GetServiceName(), "OPE", String.Format("PLC#{0} Defined IP={1} Port={2} ", (PLCs.Count - 1), p.Ip, p.port));
                     }
                 }
@@ -140,11 +141,11 @@ namespace EgMC
                 }
                 catch
                 {
-                    edge_FW._PrintSysLog(this.GetServiceName(), "WARN", String.Format("PLC#{0} Input tag linkage failed {1} << {2}", (PLCs.Count - 1), tref.Name, cmd));
+                    edge_FW._PrintSysLog(this.GetServiceName(), "WARN", String.Format("PLC#{0} Input tag linkage failed {1} << {2}", new List<string>(PLCs.Keys).IndexOf(ip), tref.Name, cmd));
                     continue;
                 }
 
-                edge_FW._PrintSysLog(this.GetServiceName(), "OPE", String.Format("PLC#{0} Input tag linkaged {1} << {2}", (PLCs.Count - 1), tref.Name, cmd));
+                edge_FW._PrintSysLog(this.GetServiceName(), "OPE", String.Format("PLC#{0} Input tag linkaged {1} << {2}", new List<string>(PLCs.Keys).IndexOf(ip), tref.Name, cmd));
             }
 
             return 0;
@@ -334,11 +335,11 @@ namespace EgMC
                 }
                 catch
                 {
-                    edge_FW._PrintSysLog(this.GetServiceName(), "WARN", String.Format("PLC#{0} Output tag linkage failed {1} >> {2}", (PLCs.Count - 1), tref.Name, cmd));
+                    edge_FW._PrintSysLog(this.GetServiceName(), "WARN", String.Format("PLC#{0} Output tag linkage failed {1} >> {2}", new List<string>(PLCs.Keys).IndexOf(ip), tref.Name, cmd));
                     continue;
                 }
 
-                edge_FW._PrintSysLog(this.GetServiceName(), "OPE", String.Format("PLC#{0} Output tag linkaged {1} >> {2}", (PLCs.Count - 1), tref.Name, cmd));
+                edge_FW._PrintSysLog(this.GetServiceName(), "OPE", String.Format("PLC#{0} Output tag linkaged {1} >> {2}", new List<string>(PLCs.Keys).IndexOf(ip), tref.Name, cmd));
             }
 
             return 0;
@@ -377,7 +378,7 @@ namespace EgMC
                         if (!_val.Equals(p.value))
                         {
                             // The cached value is updated before the write. If the write then
-                            // fails, it is not retried until the value changes again.
+                            // fails, it is cleared below and the tag is sent again next cycle.
                             p.value = _val;
                             targetplc.tagOrderOutput.Add(p);
                         }
@@ -442,6 +443,10 @@ namespace EgMC
                 // Errors are recorded but never stop the loop, so one failed write does not block
                 // the other changed tags.
                 targetplc.LastError = (ret == 0 ? targetplc.LastError : (UInt16)ret);
+                if (ret != 0)
+                {
+                    p.value = null;
+                }
             }
 
             return 0;
@@ -638,8 +643,9 @@ namespace EgMC
             configuration.mInstMessFunc = new edge_API.InstanceMessageHandler(MsgHandler);
 
             // Startup carries on even when initialization fails, so later tag calls can fail one
-            // by one.
-            if (EGAPI.EgInit(configuration) != 0)
+            // by one; the failure is returned at the end.
+            int ret = EGAPI.EgInit(configuration);
+            if (ret != 0)
             {
                 edge_FW._PrintSysLog(GetServiceName(), "ERR", "Failed to initialize. Please check the environment.");
             }
@@ -698,12 +704,12 @@ namespace EgMC
             ServiceIndLiveTimer.Elapsed += OnTimedLiveIndicaterEvent;
             ServiceIndLiveTimer.Start();
 
-            return 0;
+            return ret;
         }
 
         /// <summary>
         /// The timer is stopped while the handler runs and restarted in finally, so handler runs
-        /// never overlap and the timer keeps ticking after an exception.
+        /// never overlap and the timer keeps ticking after an exception, until Cleanup stops it.
         /// </summary>
         private void OnTimedLiveIndicaterEvent(Object source, System.Timers.ElapsedEventArgs e)
         {
@@ -715,15 +721,15 @@ namespace EgMC
                 ServiceIndLive += 1;
 
                 int err_count = 0;
-                // Starts at green. Any controller that is not green sets the error flag; when
-                // several are not green, the last one visited wins, not the lowest.
+                // Starts at green. Any controller that is not green sets the error flag, and the
+                // lowest status of them is the service status.
                 var status = (byte)2; // PLCステータスの最小値を得る
                 foreach (var m in PLCs)
                 {
                     if (m.Value.Status != (byte)2)
                     {
                         err_count++;
-                        status = m.Value.Status;
+                        status = Math.Min(status, m.Value.Status);
                     }
                 }
 
@@ -732,7 +738,11 @@ namespace EgMC
             }
             finally
             {
-                ((System.Timers.Timer)source).Start();
+                lock (source)
+                {
+                    if (!ServiceIndLiveStopped)
+                        ((System.Timers.Timer)source).Start();
+                }
             }
         }
 
@@ -748,7 +758,11 @@ namespace EgMC
                 m.Value.Disconnect();
             }
 
-            ServiceIndLiveTimer.Stop();
+            lock (ServiceIndLiveTimer)
+            {
+                ServiceIndLiveStopped = true;
+                ServiceIndLiveTimer.Stop();
+            }
 
             // MC通信の後処理
             WinSock.Cleanup();

@@ -166,15 +166,24 @@ namespace EgMC
         public int RefleshStart()
         {
             // Both Start and Stop throw if RefleshInit has not run first.
-            if (this.MCCycleTimer.Enabled == false)
-                this.MCCycleTimer.Start();
+            lock (this.MCCycleTimer)
+            {
+                this.RefleshRun = true;
+                if (this.MCCycleTimer.Enabled == false)
+                    this.MCCycleTimer.Start();
+            }
             return 0;
         }
 
         public int RefleshStop()
         {
-            if (this.MCCycleTimer.Enabled == true)
-                this.MCCycleTimer.Stop();
+            // A cycle that is running now ends without restarting the timer.
+            lock (this.MCCycleTimer)
+            {
+                this.RefleshRun = false;
+                if (this.MCCycleTimer.Enabled == true)
+                    this.MCCycleTimer.Stop();
+            }
             return 0;
         }
 
@@ -213,13 +222,18 @@ namespace EgMC
                 }
             }
 
-            // Restarting here keeps the cycle going even after a failed connect.
-            this.MCCycleTimer.Start();
+            // Restarting here keeps the cycle going even after a failed connect, until RefleshStop.
+            lock (this.MCCycleTimer)
+            {
+                if (this.RefleshRun)
+                    this.MCCycleTimer.Start();
+            }
 
             return;
         }
 
         private System.Timers.Timer MCCycleTimer;
+        private bool RefleshRun = false;
 
         public int ForceOutput()
         {

@@ -10,10 +10,11 @@ namespace EgMC
     public class WinSock
     {
         /// <summary>
-        /// Pack = 4 and the fixed string sizes of 257 and 129 follow the native WSADATA layout, so
-        /// the structure can be filled in by the native call.
+        /// The fixed string sizes of 257 and 129 and the pointer lpVendorInfo give the native
+        /// WSADATA size in a 32-bit and in a 64-bit process, so the native call fills the structure
+        /// without overrunning it. (A 64-bit WSADATA puts the strings last; no field is read here.)
         /// </summary>
-        [StructLayout(LayoutKind.Sequential, Pack = 4, CharSet = CharSet.Ansi)]
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
         private struct WSAData
         {
             public Int16 wVersion;
@@ -27,7 +28,7 @@ namespace EgMC
 
             public UInt16 iMaxSockets;
             public UInt16 iMaxUdpDg;
-            public Int32 lpVendorInfo;
+            public IntPtr lpVendorInfo;
         }
 
         [DllImport("wsock32.dll")]

@@ -33,6 +33,7 @@ namespace EgFINS
         public edge_API EGAPI;
 
         private Timer ServiceIndLiveTimer;
+        private bool ServiceIndLiveStopped = false;
 
         private bool _ServiceIndRun = false;
         private byte _ServiceIndStatus = 0;
@@ -100,7 +101,8 @@ namespace EgFINS
                         plcObj.tagOrderOutput = new List<TagOutput>();
                         PLCs.Add(addr, plcObj);
                         // PLCs.Count - 1 is the insertion index, which is not the number GetPlcNo
-                        // returns for the same PLC.
+                        // returns for the same PLC. The linkage log lines name the PLC of the tag by
+                        // its insertion index too.
                         edge_FW._PrintSysLog(GetServiceName(), "OPE", String.Format("PLC#{0} Defined IP={1} PORT={2} DNA={3} DA1={4} DA2={5}",
                                 PLCs.Count - 1, plcObj.Ip, ServiceFINS_PortNo, plcObj.DNA, plcObj.DA1, plcObj.DA2));
                     }
@@ -122,15 +124,13 @@ namespace EgFINS
                 }
                 catch
                 {
-                    // The PLC number in this log is PLCs.Count - 1, the newest PLC, which is not
-                    // always the one the tag was added to.
                     edge_FW._PrintSysLog(GetServiceName(), "WARN",
-                            String.Format("PLC#{0} Input tag linkage failed {1} << {2}", PLCs.Count - 1, inTag.Name, cmd));
+                            String.Format("PLC#{0} Input tag linkage failed {1} << {2}", new List<string>(PLCs.Keys).IndexOf(addr), inTag.Name, cmd));
                     continue;
                 }
 
                 edge_FW._PrintSysLog(GetServiceName(), "OPE",
-                        String.Format("PLC#{0} Input tag linkaged {1} << {2}", PLCs.Count - 1, inTag.Name, cmd));
+                        String.Format("PLC#{0} Input tag linkaged {1} << {2}", new List<string>(PLCs.Keys).IndexOf(addr), inTag.Name, cmd));
             }
             return 0;
         }
@@ -344,11 +344,11 @@ namespace EgFINS
                 catch
                 {
                     edge_FW._PrintSysLog(GetServiceName(), "WARN",
-                        String.Format("PLC#{0} Output tag linkage failed {1} >> {2}", PLCs.Count - 1, outTag.Name, cmd));
+                        String.Format("PLC#{0} Output tag linkage failed {1} >> {2}", new List<string>(PLCs.Keys).IndexOf(addr), outTag.Name, cmd));
                     continue;
                 }
                 edge_FW._PrintSysLog(GetServiceName(), "OPE",
-                    String.Format("PLC#{0} Output tag linkaged {1} >> {2}", PLCs.Count - 1, outTag.Name, cmd));
+                    String.Format("PLC#{0} Output tag linkaged {1} >> {2}", new List<string>(PLCs.Keys).IndexOf(addr), outTag.Name, cmd));
             }
             return 0;
         }
@@ -364,8 +364,8 @@ namespace EgFINS
 
             //Collect after-value of all output tags
             if (targetplc.tagAllOutput.Count == 0) return 0;
-            // tagOrderOutput is rebuilt on every cycle, so a tag is written at most once for each
-            // change.
+            // tagOrderOutput is rebuilt on every cycle, so a tag is written once for each change,
+            // and again on the next cycle after a failed write.
             targetplc.tagOrderOutput.Clear();
             foreach (TagOutput tp in targetplc.tagAllOutput)
             {
@@ -387,8 +387,8 @@ namespace EgFINS
                     }
                     if (!curVal.Equals(tp.value))
                     {
-                        // tp.value is updated before the write. If the write fails, the same value
-                        // is not retried until it changes again or ForceOutput runs.
+                        // tp.value is updated before the write. If the write fails, it is cleared
+                        // below, so the value is written again on the next cycle.
                         tp.value = curVal;
                         targetplc.tagOrderOutput.Add(tp);
                         continue;
@@ -457,6 +457,10 @@ namespace EgFINS
 						break;
 				}
                 targetplc.LastError=(rc==0) ? targetplc.LastError : (ushort)rc;
+                if (rc != 0)
+                {
+                    tp.value = null;
+                }
             }
 
             return 0;
@@ -659,8 +663,9 @@ namespace EgFINS
             EGAPI = new edge_API();
             edge_API.EDGECONFIG config = EGAPI.EDGE_CONFIG_DEFAULT;
             config.mInstMessFunc = new edge_API.InstanceMessageHandler(MsgHandler);
-            // An init failure is only logged. Startup goes on with an uninitialized API.
-            if (EGAPI.EgInit(config) != 0)
+            // An init failure is logged, and returned when Startup has gone on to its end.
+            int rc = EGAPI.EgInit(config);
+            if (rc != 0)
             {
                 // systemlog書き込み
                 RTedge.edge_FW._PrintSysLog(GetServiceName(),
@@ -700,13 +705,13 @@ namespace EgFINS
                 entry.Value.RefleshStart();
             }
 
-            // The 1 s live timer bumps the Live counter and sets Error whenever any PLC is not in
-            // status 2 (connected).
+            // The 1 s live timer bumps the Live counter, sets Error whenever any PLC is not in
+            // status 2 (connected) and Status to the lowest PLC status.
             ServiceIndLiveTimer = new Timer(1000);
             ServiceIndLiveTimer.Elapsed += OnTimedLiveIndicaterEvent;
             ServiceIndLiveTimer.Start();
 
-            return 0;
+            return rc;
         }
 
         private void OnTimedLiveIndicaterEvent(Object source, ElapsedEventArgs e)
@@ -716,18 +721,28 @@ namespace EgFINS
                 ((Timer)source).Stop();
                 ServiceIndLive++;
                 int errors = 0;
+                byte status = 2;
                 foreach (KeyValuePair<string, PLC> kp in PLCs)
                 {
                     if (kp.Value.Status != 2)
                     {
                         errors++;
+                        status = Math.Min(status, kp.Value.Status);
                     }
                 }
                 ServiceIndError = (errors > 0) ? true : false;
+                ServiceIndStatus = status;
             }
             finally
             {
-                ((Timer)source).Start();
+                // Cleanup stops the timer for good, also while this handler runs.
+                lock (source)
+                {
+                    if (!ServiceIndLiveStopped)
+                    {
+                        ((Timer)source).Start();
+                    }
+                }
             }
         }
 
@@ -743,7 +758,11 @@ namespace EgFINS
                 kp.Value.RefleshStop();
                 kp.Value.Disconnect();
             }
-            ServiceIndLiveTimer.Stop();
+            lock (ServiceIndLiveTimer)
+            {
+                ServiceIndLiveStopped = true;
+                ServiceIndLiveTimer.Stop();
+            }
             WinSock.Cleanup();
 
             EGAPI.EgFinalize();

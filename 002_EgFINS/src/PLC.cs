@@ -41,6 +41,8 @@ namespace EgFINS
 
 		private System.Timers.Timer FinsCycleTimer;		//PLC入出力リフレッシュ周期
 
+		private bool RefleshRun=false;		// RefleshStart/RefleshStopの状態(周期の終わりに再起動するか)
+
 		private uint CycleTime=100;
 
         public byte Status
@@ -186,16 +188,23 @@ namespace EgFINS
 
 		// リフレッシュスレッドを稼働させる
 		public int RefleshStart(){
-			if(!FinsCycleTimer.Enabled){
-				FinsCycleTimer.Start();
+			lock(FinsCycleTimer){
+				RefleshRun=true;
+				if(!FinsCycleTimer.Enabled){
+					FinsCycleTimer.Start();
+				}
 			}
 			return 0;
 		}
 
 		//リフレッシュスレッドを休止させる
 		public int RefleshStop(){
-			if(FinsCycleTimer.Enabled){
-				FinsCycleTimer.Stop();
+			// A cycle that is running now ends without restarting the timer.
+			lock(FinsCycleTimer){
+				RefleshRun=false;
+				if(FinsCycleTimer.Enabled){
+					FinsCycleTimer.Stop();
+				}
 			}
 			return 0;
 		}
@@ -220,7 +229,11 @@ namespace EgFINS
 					}
 				}
 			}
-            FinsCycleTimer.Start();
+			lock(FinsCycleTimer){
+				if(RefleshRun){
+					FinsCycleTimer.Start();
+				}
+			}
         }
         /***********************************************
          * 出力値リストを初期化して、次回リフレッシュで
