@@ -144,7 +144,12 @@ namespace Tests
                 plc.RefleshStop();
                 plc.Disconnect();
             }
-            ((System.Timers.Timer)service.GetType().GetField("ServiceIndLiveTimer", all).GetValue(service)).Stop();
+            System.Timers.Timer live = (System.Timers.Timer)service.GetType().GetField("ServiceIndLiveTimer", all).GetValue(service);
+            lock (live)
+            {
+                service.GetType().GetField("ServiceIndLiveStopped", all).SetValue(service, true);
+                live.Stop();
+            }
             ((edge_API)service.GetType().GetField("EGAPI").GetValue(service)).EgFinalize();
         }
     }
