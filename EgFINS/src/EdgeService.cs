@@ -217,7 +217,7 @@ namespace EgFINS
                         // for Windows.
                         byte[] src = BitConverter.GetBytes(dataset[ii].value);
                         // Only the lowest byte is tested, so a raw value of 0x0100 reads as false.
-                        WriteVal = src[0] == 0 ? false : true;
+                        WriteVal = src[0] != 0;
                         iRet = EGAPI.EgTagWrite(tpp.EdgeTag.Name, WriteVal);
                         break;
                     case 2: //sbyte
@@ -373,7 +373,7 @@ namespace EgFINS
 
                 // A read failure leaves the tag out of this cycle and keeps its stored value, so
                 // it is retried on the next cycle.
-                object curVal=(object)0;
+                object curVal=0;
                 rc = EGAPI.EgTagRead(tagname, ref curVal, false);
                 if (rc == 0)
                 {
@@ -547,7 +547,7 @@ namespace EgFINS
             // Each setting is read from its SERVICE tag. If the tag is missing, it is created and
             // seeded with the current field value, which is 9600 for the port and 0 for
             // SNA/SA1/SA2.
-            Object getval = (object)0;
+            Object getval = 0;
 
             //ServiceFINS_PortNo
             string EdgeFins_PortTag = String.Format("SERVICE.{0}.Port", GetServiceName());
@@ -606,7 +606,7 @@ namespace EgFINS
 		/// </summary>
 		private void GetPlcCycleProperty(byte numplc){
 			int pn;
-			object getval = (object)0;
+			object getval = 0;
 			for(pn=0;pn<numplc;pn++){
 				string tagname = String.Format("SERVICE.{0}.PLC#{1}.Cycle", GetServiceName(), pn);
 				if (EGAPI.EgTagRead(tagname, ref getval, false) == 0)
@@ -730,7 +730,7 @@ namespace EgFINS
                         status = Math.Min(status, kp.Value.Status);
                     }
                 }
-                ServiceIndError = (errors > 0) ? true : false;
+                ServiceIndError = (errors > 0);
                 ServiceIndStatus = status;
             }
             finally

@@ -723,10 +723,10 @@ namespace EgMC
                 int err_count = 0;
                 // Starts at green. Any controller that is not green sets the error flag, and the
                 // lowest status of them is the service status.
-                var status = (byte)2; // PLCステータスの最小値を得る
+                byte status = 2; // PLCステータスの最小値を得る
                 foreach (var m in PLCs)
                 {
-                    if (m.Value.Status != (byte)2)
+                    if (m.Value.Status != 2)
                     {
                         err_count++;
                         status = Math.Min(status, m.Value.Status);

@@ -72,7 +72,7 @@ namespace EgMC
             int ret = this.MC.TcpConnect();
 
             this.Connecting = false;
-            this.Connected = (ret == 0) ? true : false;
+            this.Connected = (ret == 0);
             this.IndicatorUpdate();
 
             // Clearing every cached output after each connect attempt means the next output pass

@@ -586,8 +586,7 @@ namespace RTedge
             int ret = -1;
             try
             {
-                EDGECONFIG config = new EDGECONFIG();
-                config = this.EDGE_CONFIG_DEFAULT;
+                EDGECONFIG config = this.EDGE_CONFIG_DEFAULT;
                 return EgInit(config);// Ext args
             }
             catch
@@ -1316,7 +1315,7 @@ namespace RTedge
                     }
                     else
                     {
-                        return (int)EGDEFINE.EDGE_FAILED_TO_START_PROCESS;
+                        return EGDEFINE.EDGE_FAILED_TO_START_PROCESS;
                     }
                 }
 
@@ -1365,7 +1364,7 @@ namespace RTedge
             {
                 if (categoryName.Length == 0 || counterName.Length == 0)
                 {
-                    return (int)EGDEFINE.EDGE_WRAP_PARAM_INVALID;
+                    return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                 }
 
                 string counterName_All = _GetOfmCntName(categoryName, counterName, instanceName);
@@ -1382,7 +1381,7 @@ namespace RTedge
             {
                 if (counterName_All.Length == 0 || categoryName.Length == 0 || counterName.Length == 0)
                 {
-                    return (int)EGDEFINE.EDGE_WRAP_PARAM_INVALID;
+                    return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                 }
 
                 System.Diagnostics.PerformanceCounter pPCounter = new System.Diagnostics.PerformanceCounter();
@@ -1409,7 +1408,7 @@ namespace RTedge
             {
                 if (counterName_All.Length == 0)
                 {
-                    return (int)EGDEFINE.EDGE_WRAP_PARAM_INVALID;
+                    return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                 }
 
                 //先頭の'\'を削除
@@ -1420,7 +1419,7 @@ namespace RTedge
                 if (counterNameArr.Length != 2)
                 {
                     //無効なパフォーマンスカウンタ名が指定されました。
-                    return (int)EGDEFINE.EDGE_WRAP_PARAM_INVALID;
+                    return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                 }
 
                 string categoryObjString = counterNameArr[0];
@@ -1457,7 +1456,7 @@ namespace RTedge
             {
                 if (categoryName.Length == 0 || counterName.Length == 0)
                 {
-                    return (int)EGDEFINE.EDGE_WRAP_PARAM_INVALID;
+                    return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                 }
 
                 string counterName_All = _GetOfmCntName(categoryName, counterName, instanceName);
@@ -1475,7 +1474,7 @@ namespace RTedge
             {
                 if (counterName_All.Length == 0)
                 {
-                    return (int)EGDEFINE.EDGE_WRAP_PARAM_INVALID;
+                    return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                 }
 
                 //先頭の'\'を削除
@@ -1484,7 +1483,7 @@ namespace RTedge
                 //未登録チェック
                 if (false == PCounterDic.ContainsKey(counterName_TrimKey))
                 {
-                    return (int)EGDEFINE.EDGE_WRAP_PARAM_INVALID;
+                    return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                 }
 
                 //現在の値の取得
@@ -1520,7 +1519,7 @@ namespace RTedge
 
                 if (listPath.Length == 0 || outputDirPath.Length == 0)
                 {
-                    return (int)EGDEFINE.EDGE_WRAP_PARAM_INVALID;
+                    return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                 }
 
                 strOption = "-d=" + QuoteArgument(outputDirPath);               //出力先
@@ -1535,7 +1534,7 @@ namespace RTedge
                     bool isSuccess = process.Start();
                     if (!isSuccess)
                     {
-                        return (int)EGDEFINE.EDGE_FAILED_TO_START_PROCESS;
+                        return EGDEFINE.EDGE_FAILED_TO_START_PROCESS;
                     }
                     else
                     {
@@ -1641,7 +1640,7 @@ namespace RTedge
             {
                 if (NumMax == 0)
                 {
-                    return (int)EGDEFINE.EDGE_WRAP_PARAM_INVALID;
+                    return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                 }
                 ret = _C_EgTagInit(NumMax);
                 return ret;
@@ -1661,7 +1660,7 @@ namespace RTedge
                 // bounds are used in the Ex, Sp and Segment creates.
                 if (stName.Length > 48 || stSource.Length > 512)
                 {
-                    return (int)EGDEFINE.EDGE_WRAP_PARAM_INVALID;
+                    return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                 }
                 ret = _C_EgTagCreate(stName, Type, Size, stSource, stComment);
                 return ret;
@@ -1678,7 +1677,7 @@ namespace RTedge
             {
                 if (stName.Length > 48 || stSource.Length > 512)
                 {
-                    return (int)EGDEFINE.EDGE_WRAP_PARAM_INVALID;
+                    return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                 }
                 ret = _C_EgTagCreateEx(stName, Type, stSource, stComment);
                 return ret;
@@ -1697,7 +1696,7 @@ namespace RTedge
             {
                 if (stName.Length > 48 || stSource.Length > 512)
                 {
-                    return (int)EGDEFINE.EDGE_WRAP_PARAM_INVALID;
+                    return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                 }
 
                 // The registered name comes back in a 49-byte buffer, enough for the 48-character
@@ -2462,7 +2461,7 @@ namespace RTedge
                 // 32 characters matches the 33-byte buffer used to read a dataset Name.
                 if (stName.Length > 32)
                 {
-                    return (int)EGDEFINE.EDGE_WRAP_PARAM_INVALID;
+                    return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                 }
 
                 ret = _C_EgDatasetCreate(stName);
@@ -2480,7 +2479,7 @@ namespace RTedge
             {
                 if (stName.Length == 0 || stTagName.Length == 0)
                 {
-                    return (int)EGDEFINE.EDGE_WRAP_PARAM_INVALID;
+                    return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                 }
 
                 ret = _C_EgDatasetAddTag(stName, stTagName);
@@ -2764,7 +2763,7 @@ namespace RTedge
                 // 9- and 33-byte property buffers below. OwnerServiceName is not checked here.
                 if (Name.Length > 8 || DestName.Length > 32)
                 {
-                    return (int)EGDEFINE.EDGE_WRAP_PARAM_INVALID;
+                    return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                 }
 
                 call_returned = _C_EgCollectorCreate(Name, OwnerServiceName, Interval, Priority, ColSize, RowSize, DestName);
@@ -3031,13 +3030,12 @@ namespace RTedge
 
                         if (ret == 0)
                         {
-                            string sTest = (string)value;
-                            MboxName = sTest;
+                            MboxName = (string)value;
 
                             //取得した値をCacheとしてDictionaryに格納
                             lock (SCDicLock)
                             {
-                                DIC_SC_NAME_2_MBOX.Add(ServiceName, sTest);
+                                DIC_SC_NAME_2_MBOX.Add(ServiceName, MboxName);
                             }
                         }
                         return ret;
@@ -3840,7 +3838,7 @@ namespace RTedge
                     }
                     else
                     {
-                        return (int)EGDEFINE.EDGE_WRAP_PARAM_INVALID;
+                        return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                     }
                 }
                 return ret;
@@ -3882,7 +3880,7 @@ namespace RTedge
                 // and 0 returned when it succeeds, else the first receive's code is returned.
                 if (ret != 0 & bRetryF == true)
                 {
-                    if (ret != (uint)EGDEFINE.EDGE_RTCD_NO_UPDATE)
+                    if (ret != EGDEFINE.EDGE_RTCD_NO_UPDATE)
                     {
                         RTCDHANDLEANDINFO g_tRtcdHdInfoNew = new RTCDHANDLEANDINFO();
                         //ハンドルを取り直して1回だけ再受信する
@@ -4783,7 +4781,7 @@ namespace RTedge
             {
                 if (stName.Length > 48 || stSource.Length > 512)
                 {
-                    return (int)EGDEFINE.EDGE_WRAP_PARAM_INVALID;
+                    return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                 }
              
                 int nBuffLen = 49;
@@ -5040,7 +5038,7 @@ namespace RTedge
                 // returns -1.
                 if (tagName.Equals(""))
                 {
-                    return (int)EGDEFINE.EDGE_WRAP_PARAM_INVALID;
+                    return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                 }
                 ret = _C_EgFW_AddTagTrigger(tagName);
                 return ret;
