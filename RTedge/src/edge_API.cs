@@ -1332,7 +1332,7 @@ namespace RTedge
         ////////////////////////////////////////////////////////////////////
         //オブジェクト一覧表示：
         // powershell  [System.Diagnostics.PerformanceCounterCategory]::GetCategories() | Sort
-        private string _GetOfmCntName(string categoryName, string counterName, string instanceName)
+        private string _GetPfmCntName(string categoryName, string counterName, string instanceName)
         {
             // Builds the registry key. With an instance, "Processor", "% Processor Time" and
             // "_Total" give "Processor(_Total)\% Processor Time"; without one the parentheses are
@@ -1367,7 +1367,7 @@ namespace RTedge
                     return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                 }
 
-                string counterName_All = _GetOfmCntName(categoryName, counterName, instanceName);
+                string counterName_All = _GetPfmCntName(categoryName, counterName, instanceName);
                 return EgMDiagExecute_PfmCntAdd(counterName_All, categoryName, counterName, instanceName);
             }
             catch (Exception)
@@ -1459,7 +1459,7 @@ namespace RTedge
                     return EGDEFINE.EDGE_WRAP_PARAM_INVALID;
                 }
 
-                string counterName_All = _GetOfmCntName(categoryName, counterName, instanceName);
+                string counterName_All = _GetPfmCntName(categoryName, counterName, instanceName);
                 return EgMDiagExecute_PfmCntGet(counterName_All, ref refValue);
             }
             catch (Exception)
@@ -3635,13 +3635,13 @@ namespace RTedge
                 {
                     RTCDHANDLEANDINFO g_tRtcdHdInfoNew = new RTCDHANDLEANDINFO();
                     //ハンドルを取り直して1回だけ再送する
-                    int retTest = _ReGetRTCDHANDLE(ReceiverName, EGHG_FIFO_OPENMODE_W, ref g_tRtcdHdInfoNew);
-                    if (0 == retTest)
+                    int retRetry = _ReGetRTCDHANDLE(ReceiverName, EGHG_FIFO_OPENMODE_W, ref g_tRtcdHdInfoNew);
+                    if (0 == retRetry)
                     {
-                        retTest = this.__EgMailboxSend(g_tRtcdHdInfoNew, ReceiverName, SenderName, MessageNo, args, false);
+                        retRetry = this.__EgMailboxSend(g_tRtcdHdInfoNew, ReceiverName, SenderName, MessageNo, args, false);
                     }
 
-                    if (0 == retTest)
+                    if (0 == retRetry)
                     {
                         ret = 0;
                     }
@@ -3884,13 +3884,13 @@ namespace RTedge
                     {
                         RTCDHANDLEANDINFO g_tRtcdHdInfoNew = new RTCDHANDLEANDINFO();
                         //ハンドルを取り直して1回だけ再受信する
-                        int retTest = _ReGetRTCDHANDLE(ReceiverName, EGHG_FIFO_OPENMODE_R, ref g_tRtcdHdInfoNew);
-                        if (0 == retTest)
+                        int retRetry = _ReGetRTCDHANDLE(ReceiverName, EGHG_FIFO_OPENMODE_R, ref g_tRtcdHdInfoNew);
+                        if (0 == retRetry)
                         {
-                            retTest = __EgMailboxReceive(g_tRtcdHdInfoNew, ReceiverName, ref SenderName, ref MessageNo, ref Params, uitimeout, false);
+                            retRetry = __EgMailboxReceive(g_tRtcdHdInfoNew, ReceiverName, ref SenderName, ref MessageNo, ref Params, uitimeout, false);
                         }
 
-                        if (0 == retTest)
+                        if (0 == retRetry)
                         {
                             ret = 0;
                         }
