@@ -576,7 +576,7 @@ namespace EgMC
                     // Only frame types 3 and 4 are accepted; anything else falls back to 3.
                     if (plc_cycle < 3 || plc_cycle > 4) // out of range
                     {
-                        plc_cycle = 3;
+                        plc_cycle = PlcFrameDefault;
                         EGAPI.EgTagWrite(tagname, plc_cycle);
                     }
                     ServiceMC_PLC_Frame.Add(plc_cycle);
@@ -584,7 +584,7 @@ namespace EgMC
                 else
                 {
                     // 初期設定
-                    plc_cycle = 3;
+                    plc_cycle = PlcFrameDefault;
                     ServiceMC_PLC_Frame.Add(plc_cycle);
 
                     EGAPI.EgTagCreate(tagname, (ushort)TagType.DINT, (ushort)DataCodeType.int32, "", string.Format("PLC#{0} reflesh Frame", i));
