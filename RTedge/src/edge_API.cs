@@ -1068,174 +1068,166 @@ namespace RTedge
         //
         private void _ParseDiskInfoFile(ref DiskExecInfo diskExecInfo, string filePath)
         {
-            try
+            if (diskExecInfo.diskInfos == null)
             {
-                if (diskExecInfo.diskInfos == null)
+                diskExecInfo.diskInfos = new Dictionary<int, DiskInfo>();
+            }
+            else
+            {
+                diskExecInfo.diskInfos.Clear();
+            }
+
+            DiskInfo diskInfoTmp = new DiskInfo();
+
+            bool inModel = false;
+            bool inSmart = false;
+            int diskNo = 0;
+            // The file is read as blocks. #ModelStart begins a disk, and its "Key : Value"
+            // lines fill the fields. A #SMART_START…#SMART_END part inside the block fills the
+            // attribute table, and #ModelEnd stores the disk under the number from its "No"
+            // line.
+            foreach (var line in File.ReadLines(filePath))
+            {
+                if (line.StartsWith("#ModelStart"))
                 {
-                    diskExecInfo.diskInfos = new Dictionary<int, DiskInfo>();
+                    inModel = true;
+                    diskInfoTmp = new DiskInfo();
+                    diskInfoTmp.SmartAttributes = new Dictionary<int, SmartAttribute>();
+                    continue;
+                }
+                else if (line.StartsWith("#ModelEnd"))
+                {
+                    inModel = false;
+                    // A disk with no "No" line is stored under the previous disk's number, or
+                    // 0 for the first. A repeated number throws, and EgMDiagExecute_DiskInfo
+                    // then returns -1.
+                    diskExecInfo.diskInfos.Add(diskNo, diskInfoTmp);
+                    continue;
+                }
+                else if (line.StartsWith("#SMART_START"))
+                {
+                    inSmart = true;
+                    continue;
+                }
+                else if (line.StartsWith("#SMART_END"))
+                {
+                    inSmart = false;
+                    continue;
+
                 }
                 else
                 {
-                    diskExecInfo.diskInfos.Clear();
-                }
+                    if (inModel == true && inSmart == false)
+                    {
+                        // The separator is space-colon-space, so values that contain a plain
+                        // colon stay whole. Lines with any other number of parts are skipped.
+                        string[] ary = line.Split(new string[] { " : " }, StringSplitOptions.None);
+                        if (ary.Length != 2) continue;
 
-                DiskInfo diskInfoTmp = new DiskInfo();
+                        string type = ary[0].Trim();
+                        string value = ary[1].Trim();
 
-                bool inModel = false;
-                bool inSmart = false;
-                int diskNo = 0;
-                // The file is read as blocks. #ModelStart begins a disk, and its "Key : Value"
-                // lines fill the fields. A #SMART_START…#SMART_END part inside the block fills the
-                // attribute table, and #ModelEnd stores the disk under the number from its "No"
-                // line.
-                foreach (var line in File.ReadLines(filePath))
-                {
-                    if (line.StartsWith("#ModelStart"))
-                    {
-                        inModel = true;
-                        diskInfoTmp = new DiskInfo();
-                        diskInfoTmp.SmartAttributes = new Dictionary<int, SmartAttribute>();
-                        continue;
-                    }
-                    else if (line.StartsWith("#ModelEnd"))
-                    {
-                        inModel = false;
-                        // A disk with no "No" line is stored under the previous disk's number, or
-                        // 0 for the first. A repeated number throws, and EgMDiagExecute_DiskInfo
-                        // then returns -1.
-                        diskExecInfo.diskInfos.Add(diskNo, diskInfoTmp);
-                        continue;
-                    }
-                    else if (line.StartsWith("#SMART_START"))
-                    {
-                        inSmart = true;
-                        continue;
-                    }
-                    else if (line.StartsWith("#SMART_END"))
-                    {
-                        inSmart = false;
-                        continue;
-
-                    }
-                    else
-                    {
-                        if (inModel == true && inSmart == false)
+                        switch (type)
                         {
-                            // The separator is space-colon-space, so values that contain a plain
-                            // colon stay whole. Lines with any other number of parts are skipped.
-                            string[] ary = line.Split(new string[] { " : " }, StringSplitOptions.None);
-                            if (ary.Length != 2) continue;
-
-                            string type = ary[0].Trim();
-                            string value = ary[1].Trim();
-
-                            switch (type)
-                            {
-                                case "No":
-                                    diskInfoTmp.No = value;
-                                    diskNo = int.Parse(value);
-                                    break;
-                                case "Model":
-                                    diskInfoTmp.Model = value;
-                                    break;
-                                case "Firmware":
-                                    diskInfoTmp.Firmware = value;
-                                    break;
-                                case "Serial Number":
-                                    diskInfoTmp.SerialNumber = value;
-                                    break;
-                                case "Disk Size":
-                                    diskInfoTmp.DiskSize = value;
-                                    break;
-                                case "Buffer Size":
-                                    diskInfoTmp.BufferSize = value;
-                                    break;
-                                case "Queue Depth":
-                                    diskInfoTmp.QueueDepth = value;
-                                    break;
-                                case "# of Sectors":
-                                    diskInfoTmp.NumberOfSectors = value;
-                                    break;
-                                case "Rotation Rate":
-                                    diskInfoTmp.RotationRate = value;
-                                    break;
-                                case "Interface":
-                                    diskInfoTmp.Interface = value;
-                                    break;
-                                case "Major Version":
-                                    diskInfoTmp.MajorVersion = value;
-                                    break;
-                                case "Minor Version":
-                                    diskInfoTmp.MinorVersion = value;
-                                    break;
-                                case "Transfer Mode":
-                                    diskInfoTmp.TransferMode = value;
-                                    break;
-                                case "Power On Hours":
-                                    diskInfoTmp.PowerOnHours = value;
-                                    break;
-                                case "Power On Count":
-                                    diskInfoTmp.PowerOnCount = value;
-                                    break;
-                                case "Host Writes":
-                                    diskInfoTmp.HostWrites = value;
-                                    break;
-                                case "Temperature":
-                                    diskInfoTmp.Temperature = value;
-                                    break;
-                                case "Health Status":
-                                    diskInfoTmp.HealthStatus = value;
-                                    break;
-                                case "Features":
-                                    diskInfoTmp.Features = value;
-                                    break;
-                                case "APM Level":
-                                    diskInfoTmp.APMLevel = value;
-                                    break;
-                                case "AAM Level":
-                                    diskInfoTmp.AAMLevel = value;
-                                    break;
-                                case "Drive Letter":
-                                    diskInfoTmp.DriveLetter = value;
-                                    break;
-                                default:
-                                    break;
-                            }
+                            case "No":
+                                diskInfoTmp.No = value;
+                                diskNo = int.Parse(value);
+                                break;
+                            case "Model":
+                                diskInfoTmp.Model = value;
+                                break;
+                            case "Firmware":
+                                diskInfoTmp.Firmware = value;
+                                break;
+                            case "Serial Number":
+                                diskInfoTmp.SerialNumber = value;
+                                break;
+                            case "Disk Size":
+                                diskInfoTmp.DiskSize = value;
+                                break;
+                            case "Buffer Size":
+                                diskInfoTmp.BufferSize = value;
+                                break;
+                            case "Queue Depth":
+                                diskInfoTmp.QueueDepth = value;
+                                break;
+                            case "# of Sectors":
+                                diskInfoTmp.NumberOfSectors = value;
+                                break;
+                            case "Rotation Rate":
+                                diskInfoTmp.RotationRate = value;
+                                break;
+                            case "Interface":
+                                diskInfoTmp.Interface = value;
+                                break;
+                            case "Major Version":
+                                diskInfoTmp.MajorVersion = value;
+                                break;
+                            case "Minor Version":
+                                diskInfoTmp.MinorVersion = value;
+                                break;
+                            case "Transfer Mode":
+                                diskInfoTmp.TransferMode = value;
+                                break;
+                            case "Power On Hours":
+                                diskInfoTmp.PowerOnHours = value;
+                                break;
+                            case "Power On Count":
+                                diskInfoTmp.PowerOnCount = value;
+                                break;
+                            case "Host Writes":
+                                diskInfoTmp.HostWrites = value;
+                                break;
+                            case "Temperature":
+                                diskInfoTmp.Temperature = value;
+                                break;
+                            case "Health Status":
+                                diskInfoTmp.HealthStatus = value;
+                                break;
+                            case "Features":
+                                diskInfoTmp.Features = value;
+                                break;
+                            case "APM Level":
+                                diskInfoTmp.APMLevel = value;
+                                break;
+                            case "AAM Level":
+                                diskInfoTmp.AAMLevel = value;
+                                break;
+                            case "Drive Letter":
+                                diskInfoTmp.DriveLetter = value;
+                                break;
+                            default:
+                                break;
                         }
+                    }
 
-                        if (inSmart == true)
+                    if (inSmart == true)
+                    {
+                        // SMART rows are split on whitespace. The first column is a hex ID,
+                        // for example "0A" gives 10. Leading underscores are removed from the
+                        // first five columns, and words from the seventh column on make up the
+                        // name. The header row, whose ID is "ID", is skipped.
+                        string[] ary = Regex.Split(line.Trim(), @"\s+");
+                        if (ary.Length >= 6)
                         {
-                            // SMART rows are split on whitespace. The first column is a hex ID,
-                            // for example "0A" gives 10. Leading underscores are removed from the
-                            // first five columns, and words from the seventh column on make up the
-                            // name. The header row, whose ID is "ID", is skipped.
-                            string[] ary = Regex.Split(line.Trim(), @"\s+");
-                            if (ary.Length >= 6)
+                            string id = ary[0].TrimStart('_');
+                            if (id != "ID")
                             {
-                                string id = ary[0].TrimStart('_');
-                                if (id != "ID")
+                                SmartAttribute smartAttribute = new SmartAttribute
                                 {
-                                    SmartAttribute smartAttribute = new SmartAttribute
-                                    {
-                                        ID = int.Parse(id, System.Globalization.NumberStyles.HexNumber),
-                                        Status = ary[1].TrimStart('_'),
-                                        Cur = ary[2].TrimStart('_'),
-                                        Wor = ary[3].TrimStart('_'),
-                                        Thr = ary[4].TrimStart('_'),
-                                        RawValues = ary[5],
-                                        AttributeName = String.Join(" ", ary.Skip(6))
-                                    };
-                                    diskInfoTmp.SmartAttributes.Add(smartAttribute.ID, smartAttribute);
-                                }
+                                    ID = int.Parse(id, System.Globalization.NumberStyles.HexNumber),
+                                    Status = ary[1].TrimStart('_'),
+                                    Cur = ary[2].TrimStart('_'),
+                                    Wor = ary[3].TrimStart('_'),
+                                    Thr = ary[4].TrimStart('_'),
+                                    RawValues = ary[5],
+                                    AttributeName = String.Join(" ", ary.Skip(6))
+                                };
+                                diskInfoTmp.SmartAttributes.Add(smartAttribute.ID, smartAttribute);
                             }
                         }
                     }
                 }
-            }
-            catch (Exception)
-            {
-                // A missing file or a line that can't be parsed fails EgMDiagExecute_DiskInfo.
-                throw;
             }
         }
 
@@ -3033,10 +3025,7 @@ namespace RTedge
                             MboxName = (string)value;
 
                             //取得した値をCacheとしてDictionaryに格納
-                            lock (SCDicLock)
-                            {
-                                DIC_SC_NAME_2_MBOX.Add(ServiceName, MboxName);
-                            }
+                            DIC_SC_NAME_2_MBOX.Add(ServiceName, MboxName);
                         }
                         return ret;
                     }
@@ -3435,13 +3424,9 @@ namespace RTedge
                             }
                             else
                             {
-                                // The callers hold DicLock already; it is taken again (re-entrantly)
-                                // around the insert.
-                                lock (DicLock)
-                                {
-                                    HIGHRTCDHANDLE fifoinstance = new HIGHRTCDHANDLE(MailBoxName, true, uinAccessMode, stHandleInfo);
-                                    FIFO_DIC_DATA.Add(stKey, fifoinstance);
-                                }
+                                // The callers hold DicLock.
+                                HIGHRTCDHANDLE fifoinstance = new HIGHRTCDHANDLE(MailBoxName, true, uinAccessMode, stHandleInfo);
+                                FIFO_DIC_DATA.Add(stKey, fifoinstance);
                             }
                         }
                     }
